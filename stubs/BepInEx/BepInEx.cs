@@ -40,10 +40,12 @@ namespace BepInEx.Configuration
 
     public class ConfigFile(string path)
     {
+        // Read once; each Bind finds or adds its key here.
+        private readonly List<string> lines = new List<string>(File.Exists(path) ? File.ReadAllLines(path) : new string[0]);
+
         // Reads key under [section]; a missing key is written there with its default and description.
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
-            List<string> lines = new List<string>(File.Exists(path) ? File.ReadAllLines(path) : new string[0]);
             string current = null;
             int end = -1;
             for (int i = 0; i < lines.Count; i++)
