@@ -35,6 +35,10 @@ namespace NadoFundo
             Player.m_localPlayer = jogador;
             Physics.groundHeights.Clear();
             Physics.groundHeights.Add(Agua - 8f);
+            // The player's collider, on the characters' layer.
+            jogador.gameObject.layer = 9;
+            Physics.bodies.Clear();
+            Physics.bodies.Add(jogador);
             return jogador;
         }
 
@@ -64,9 +68,9 @@ namespace NadoFundo
         {
             float altura = jogador.transform.position.y;
             Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
-                "{0,5:0.00}s  depth {1,5:0.00}  height {2,6:0.00}  speed {3,5:0.00}  m_swimSpeed {4:0.00}  stamina {5,6:0.00}  health {6,6:0.00}  fog {7} {8:0.000}",
+                "{0,5:0.00}s  depth {1,5:0.00}  height {2,6:0.00}  speed {3,5:0.00}  stamina {4,6:0.00}  health {5,6:0.00}  fog {6} {7:0.000}",
                 quadros / (float)QuadrosPorSegundo, jogador.m_waterLevel - altura, altura, jogador.GetVelocity().magnitude,
-                jogador.m_swimSpeed, jogador.GetStamina(), jogador.GetHealth(), RenderSettings.fog ? "on" : "off", RenderSettings.fogDensity));
+                jogador.GetStamina(), jogador.GetHealth(), RenderSettings.fog ? "on" : "off", RenderSettings.fogDensity));
         }
 
         public static void Main(string[] args)

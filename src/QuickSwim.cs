@@ -183,8 +183,8 @@ namespace NadoFundo
             Vector3 baixo = new Vector3(pos.x, agua - 0.3f, pos.z);
             // The ray starts 0.3 below the surface, and the hit point is raised by 0.7 to keep the
             // player above the ground. With no hit, the floor is 60 below the surface, matching
-            // the depth cap.
-            if (Physics.Raycast(baixo, Vector3.down, out RaycastHit hit, 120f)) return hit.point.y + 0.7f;
+            // the depth cap. The ray skips the player's layer, so the player is never the floor.
+            if (Physics.Raycast(baixo, Vector3.down, out RaycastHit hit, 120f, ~(1 << Player.m_localPlayer.gameObject.layer))) return hit.point.y + 0.7f;
             return agua - 60f;
         }
 

@@ -52,26 +52,10 @@ namespace NadoFundo
         [Fact]
         public void AwakeEscreveAsOnzeConfiguracoesComSeusPadroes()
         {
-            var secoes = File.ReadAllText(Arquivo).Split('[').ToDictionary(s => s.Split(']')[0]);
-            var esperadas = new (string, string, object)[]
-            {
-                ("General", "Enabled = True", Plugin.Ligado.Value),
-                ("Dive", "Enabled = True", Plugin.Mergulho.Value),
-                ("Swim", "SpeedMin = 2", Plugin.VelocidadeMin.Value),
-                ("Swim", "SpeedMax = 7", Plugin.VelocidadeMax.Value),
-                ("Stamina", "DrainAtStart = 14", Plugin.GastoMin.Value),
-                ("Stamina", "DrainAtMax = 4", Plugin.GastoMax.Value),
-                ("Stamina", "RegenWhileStill = 8", Plugin.Regen.Value),
-                ("Swim", "Exp = 1", Plugin.Exp.Value),
-                ("Dive", "DamageWithoutStamina = 10", Plugin.Dano.Value),
-                ("Water", "Fog = 0.08", Plugin.Nevoa.Value),
-                ("Water", "Brightness = 0.45", Plugin.Brilho.Value),
-            };
-            foreach (var (secao, linha, valor) in esperadas)
-            {
-                Assert.Contains(linha + Environment.NewLine, secoes[secao]);
-                Assert.EndsWith(FormattableString.Invariant($" = {valor}"), linha);
-            }
+            // Each key sits under its section with its default.
+            string texto = string.Join("|", File.ReadAllLines(Arquivo).Where(linha => !linha.StartsWith("##")));
+            Assert.Equal("[General]|Enabled = True||[Dive]|Enabled = True||DamageWithoutStamina = 10||[Swim]|SpeedMin = 2||SpeedMax = 7||Exp = 1||"
+                + "[Stamina]|DrainAtStart = 14||DrainAtMax = 4||RegenWhileStill = 8||[Water]|Fog = 0.08||Brightness = 0.45|", texto);
         }
 
         [Fact]
@@ -177,6 +161,7 @@ namespace NadoFundo
         [Fact]
         public void OChaoEOLimiteDe60ParamOMergulho()
         {
+            // The ray to the ground passes the player's own collider.
             Mergulhar(200);
             Assert.Equal(Programa.Agua - 8f + 0.7f, Altura, 4);
             Physics.groundHeights.Clear();

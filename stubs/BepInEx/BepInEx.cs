@@ -1,5 +1,4 @@
-// Stand-in for the BepInEx mod loader: the plug-in attribute, the plug-in base class and its
-// settings file, BepInEx/config/<guid>.cfg under the working folder.
+// Stand-in for the BepInEx mod loader: plug-ins and their settings file, BepInEx/config/<guid>.cfg.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,14 +8,9 @@ using UnityEngine;
 
 namespace BepInEx
 {
-    public class BepInPlugin : Attribute
+    public class BepInPlugin(string GUID, string Name, string Version) : Attribute
     {
-        public BepInPlugin(string GUID, string Name, string Version)
-        {
-            this.GUID = GUID;
-        }
-
-        public string GUID { get; }
+        public string GUID { get; } = GUID;
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour

@@ -80,7 +80,7 @@ public class Player : Character
         m_skillLevels[skill] = GetSkillLevel(skill) + value;
     }
 
-    // The engine's late frame message; the game's camera work here is not needed.
+    // The engine's late frame message.
     private void LateUpdate()
     {
     }

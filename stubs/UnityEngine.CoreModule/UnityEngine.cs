@@ -1,6 +1,7 @@
-// Stand-in for the Unity engine's core module. The host sets the frame time and the ground heights.
+// Stand-in for the Unity engine's core module. The host sets the frame time, the ground and bodies.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -65,9 +66,15 @@ namespace UnityEngine
         public Vector3 position { get; set; }
     }
 
+    public class GameObject
+    {
+        public int layer { get; set; }
+    }
+
     public class MonoBehaviour
     {
         public Transform transform { get; } = new Transform();
+        public GameObject gameObject { get; } = new GameObject();
     }
 
     public class Rigidbody
@@ -80,22 +87,22 @@ namespace UnityEngine
     public static class Physics
     {
         public static readonly List<float> groundHeights = new List<float>();
+        public static readonly List<MonoBehaviour> bodies = new List<MonoBehaviour>();
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance)
+        // Rays go straight down. The ground is on layer 0; a body is 1.8 tall from its transform
+        // up, and a ray that starts inside it leaves it unhit.
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask)
         {
-            hit = default;
-            float nearest = float.MaxValue;
-            foreach (float height in groundHeights)
+            var heights = new List<float>();
+            if ((layerMask & 1) != 0) heights.AddRange(groundHeights);
+            foreach (MonoBehaviour body in bodies)
             {
-                // Distance along the ray to the plane at that height.
-                float distance = (height - origin.y) / direction.y;
-                if (distance >= 0f && distance <= maxDistance && distance < nearest)
-                {
-                    nearest = distance;
-                    hit.point = origin + direction * distance;
-                }
+                Vector3 feet = body.transform.position;
+                if ((layerMask >> body.gameObject.layer & 1) != 0 && feet.x == origin.x && feet.z == origin.z) heights.Add(feet.y + 1.8f);
             }
-            return nearest != float.MaxValue;
+            float top = heights.FindAll(y => y < origin.y && y >= origin.y - maxDistance).DefaultIfEmpty(float.NaN).Max();
+            hit = new RaycastHit(new Vector3(origin.x, top, origin.z));
+            return !float.IsNaN(top);
         }
     }
 }
