@@ -82,9 +82,9 @@ namespace NadoFundo
             // While diving, vertical velocity is zeroed after the game's swim update. This keeps
             // that update from moving the player vertically on top of the height set in
             // LateUpdate.
-            Vector3 subida = ___m_body.linearVelocity;
-            subida.y = 0f;
-            ___m_body.linearVelocity = subida;
+            Vector3 velocidade = ___m_body.linearVelocity;
+            velocidade.y = 0f;
+            ___m_body.linearVelocity = velocidade;
         }
     }
 
