@@ -26,7 +26,7 @@ public class Character : MonoBehaviour
 
     public void UseStamina(float v) => m_stamina = Mathf.Max(0f, m_stamina - v);
 
-    public void AddStamina(float v) => m_stamina = m_stamina + v > m_maxStamina ? m_maxStamina : m_stamina + v;
+    public void AddStamina(float v) => m_stamina = System.Math.Min(m_maxStamina, m_stamina + v);
 
     public float GetStamina() => m_stamina;
 
